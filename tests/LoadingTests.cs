@@ -38,7 +38,7 @@ public class LoadingTests
         Host.StartPlugin();
         void Registered<T>(Dictionary<DatabaseID, GameObject> lookup, string name) where T : Component, IDatabaseEntity
         {
-            var asset = Bundle.LoadAsset<GameObject>(name);
+            var asset = Host.Bundled(name);
             Assert.Same(asset, lookup[asset.GetComponent<T>().Entity.GUID]);
             Assert.Same(asset, Host.AssetTable()[asset.GetComponent<T>().Entity.GUID]);
         }
@@ -50,10 +50,10 @@ public class LoadingTests
 
         var humanoid = (GameObject)SLMALoader.SDic["bases"]["Humanoid"];
         Assert.Equal(3, UManager.bases.Count);
-        var color = Bundle.LoadAsset<GameObject>("矮人体型").GetComponent<TeamColor>();
+        var color = Host.Bundled("矮人体型").GetComponent<TeamColor>();
         Assert.Same(humanoid.GetComponent<TeamColor>().redMaterial, color.redMaterial);
         Assert.Equal(0, color.materialID);
-        Assert.Same(humanoid.GetComponent<EyeSpawner>().eyeObject, Bundle.LoadAsset<GameObject>("矮人体型").GetComponent<EyeSpawner>().eyeObject);
+        Assert.Same(humanoid.GetComponent<EyeSpawner>().eyeObject, Host.Bundled("矮人体型").GetComponent<EyeSpawner>().eyeObject);
         Assert.Same(Shader.Find("Standard"), Bundle.LoadAsset<Material>("Glow Red").shader);
         Assert.Contains(Bundle.LoadAllAssets<SoundBank>().Single().Categories.Single(), ServiceLocator.GetService<SoundPlayer>().soundBank.Categories);
         var voices = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase)
@@ -70,31 +70,30 @@ public class LoadingTests
     {
         Host.StartPlugin();
         var secret = ((Faction)SLMALoader.SDic["factions"]["Secret"]).Units;
-        GameObject Asset(string name) => Bundle.LoadAsset<GameObject>(name);
 
         var giant = secret.Single(u => u.name == "熔岩巨人");
-        Assert.Equal((Asset("熔岩巨人"), Asset("熔岩巨人拳"), Asset("熔岩巨人拳")), (giant.UnitBase, giant.RightWeapon, giant.LeftWeapon));
-        Assert.Equal(new[] { Asset("熔岩发射"), Asset("红温") }, giant.objectsToSpawnAsChildren);
+        Assert.Equal((Host.Bundled("熔岩巨人"), Host.Bundled("熔岩巨人拳"), Host.Bundled("熔岩巨人拳")), (giant.UnitBase, giant.RightWeapon, giant.LeftWeapon));
+        Assert.Equal(new[] { Host.Bundled("熔岩发射"), Host.Bundled("红温") }, giant.objectsToSpawnAsChildren);
         Assert.Equal(("FireGiant", 12000f, 10000u, 2), (giant.Entity.UnlockKey, giant.health, giant.forceCost, giant.m_props.Length));
-        Assert.Same(Asset("石头"), Asset("熔岩发射").GetComponent<StoneThrower>().stonePrefab);
-        Assert.NotNull(Asset("石头").GetComponent<StoneThrower.DestorySelf>());
-        Assert.NotNull(Asset("红温").GetComponent<DoMoveWhenEffect>());
+        Assert.Same(Host.Bundled("石头"), Host.Bundled("熔岩发射").GetComponent<StoneThrower>().stonePrefab);
+        Assert.NotNull(Host.Bundled("石头").GetComponent<StoneThrower.DestorySelf>());
+        Assert.NotNull(Host.Bundled("红温").GetComponent<DoMoveWhenEffect>());
 
         var gladiator = secret.Single(u => u.name == "角斗士");
-        Assert.Equal((Asset("角斗士模型"), Asset("角斗士剑"), Asset("角斗士拳")), (gladiator.UnitBase, gladiator.RightWeapon, gladiator.LeftWeapon));
+        Assert.Equal((Host.Bundled("角斗士模型"), Host.Bundled("角斗士剑"), Host.Bundled("角斗士拳")), (gladiator.UnitBase, gladiator.RightWeapon, gladiator.LeftWeapon));
         Assert.Equal(("Gladiator", 580f, 500u, 1.5f, 8), (gladiator.Entity.UnlockKey, gladiator.health, gladiator.forceCost, gladiator.massMultiplier, gladiator.m_props.Length));
         Assert.Equal(("Viking Attack Vocals", "Berserker"), (gladiator.VocalPathData.Category, gladiator.VocalPathData.Effect));
         Assert.Equal("Viking Death Vocals/Berserker", typeof(UnitBlueprint).GetField("deathRef", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gladiator));
-        var stun = Asset("角斗士拳").GetComponent<WeaponAddEffectPoss>();
-        Assert.Equal((30.1f, Asset("E_眩晕").GetComponent<UnitEffectBase>()), (stun.poss, stun.EffectPrefab));
+        var stun = Host.Bundled("角斗士拳").GetComponent<WeaponAddEffectPoss>();
+        Assert.Equal((30.1f, Host.Bundled("E_眩晕").GetComponent<UnitEffectBase>()), (stun.poss, stun.EffectPrefab));
 
         var dwarf = secret.Single(u => u.name == "重装矮人");
-        Assert.Equal((Asset("矮人体型"), Asset("重装战锤"), Asset("重装盾牌")), (dwarf.UnitBase, dwarf.RightWeapon, dwarf.LeftWeapon));
+        Assert.Equal((Host.Bundled("矮人体型"), Host.Bundled("重装战锤"), Host.Bundled("重装盾牌")), (dwarf.UnitBase, dwarf.RightWeapon, dwarf.LeftWeapon));
         Assert.Equal(("Dwarves", 1800f, 1500u, 20f, 1.2f, 1.2f, 9), (dwarf.Entity.UnlockKey, dwarf.health, dwarf.forceCost, dwarf.massMultiplier, dwarf.sizeMultiplier, dwarf.movementSpeedMuiltiplier, dwarf.m_props.Length));
         Assert.Same(Bundle.LoadAsset<VoiceBundle>("矮人Voice"), dwarf.voiceBundle);
-        Assert.NotNull(Asset("重装战锤").GetComponent<CanChangeMode>());
-        var hammer = Asset("锤子形态切换").GetComponent<HammerChageMode>();
-        Assert.Equal((Bundle.LoadAsset<Material>("Glow Red"), Bundle.LoadAsset<Material>("Glow Green"), Asset("E_治愈")), (hammer.red, hammer.green, hammer.Heal));
+        Assert.NotNull(Host.Bundled("重装战锤").GetComponent<CanChangeMode>());
+        var hammer = Host.Bundled("锤子形态切换").GetComponent<HammerChageMode>();
+        Assert.Equal((Bundle.LoadAsset<Material>("Glow Red"), Bundle.LoadAsset<Material>("Glow Green"), Host.Bundled("E_治愈")), (hammer.red, hammer.green, hammer.Heal));
     }
 
     [Fact]
