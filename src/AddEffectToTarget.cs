@@ -13,7 +13,7 @@ public class AddEffectToTarget : Move
     {
         var unit = enemyTorso.gameObject.GetComponentInParent<Unit>();
         // The prefab is first instantiated under the pool object so its UnitEffectBase component
-        // can be passed to AddEffectToTarget.
+        // can be passed to AddEffectToTarget; that copy is destroyed once used.
         var parObj = UnityEngine.Object.Instantiate(effect, SLMA.UPool.MyPool.Pooler.transform);
         var pars = parObj.GetComponentsInChildren<ParticleSystemRenderer>();
 
@@ -33,5 +33,6 @@ public class AddEffectToTarget : Move
         // toward the rig.
         effectObj.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
         effectObj.Ping();
+        Destroy(parObj);
     }
 }

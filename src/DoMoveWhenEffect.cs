@@ -22,12 +22,14 @@ public class DoMoveWhenEffect : MonoBehaviour
             {
                 Destroy(effect.gameObject);
                 // Removing the fire, spawning flames on the googly eye and arming a counted
-                // explosion happen once, then this component deletes itself to stop repeating.
+                // explosion happen once, then the loop ends and this component deletes itself to
+                // stop repeating.
                 Instantiate<GameObject>(UManager.mod.GetAssetBundle("Mod").LoadAsset<GameObject>("火"), GetComponentInParent<Unit>().GetComponentInChildren<GooglyEye>().gameObject.transform);
                 GetComponentInChildren<ParticleSystem>().Play();
                 GetComponentInChildren<CountEvent>().countEvent.AddListener(() => GetComponentInChildren<Explosion>().Explode());
                 GetComponentInChildren<CountEvent>().StartCounting();
                 Destroy(GetComponentInChildren<DoMoveWhenEffect>());
+                break;
             }
         }
     }

@@ -133,7 +133,7 @@ public class HammerChageMode : Move
 
     public void doHeal()
     {
-        // The pooled copy is only a template for AddEffectToTarget; it is not destroyed here.
+        // The pooled copy is only a template for AddEffectToTarget; it is destroyed once used.
         GameObject game = GameObject.Instantiate<GameObject>(Heal, MyPool.Pooler.transform);
         var effect = UnitEffectBase.AddEffectToTarget(unit.transform.gameObject, game.GetComponent<UnitEffectBase>());
         // Null means the target had no matching effect yet, so a new instance is spawned on the
@@ -151,5 +151,6 @@ public class HammerChageMode : Move
         effect.DoEffect();
         effect.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
         effect.Ping();
+        Destroy(game);
     }
 }

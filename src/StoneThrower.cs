@@ -8,9 +8,9 @@ public class StoneThrower : Move
 
     public override void DoMove(Rigidbody enemyWeapon, Rigidbody enemyTorso, DataHandler targetData)
     {
-        // The direction goes from the target toward this transform, that is, from enemy to
-        // thrower.
-        transform.GetChild(0).gameObject.GetComponentInChildren<RangeWeapon>().Attack(base.transform.position, enemyTorso, (base.transform.position-enemyTorso.position).normalized, false);
+        // The direction goes from this transform toward the target, that is, from thrower to
+        // enemy.
+        transform.GetChild(0).gameObject.GetComponentInChildren<RangeWeapon>().Attack(base.transform.position, enemyTorso, (enemyTorso.position-base.transform.position).normalized, false);
     }
 
     private void Start()

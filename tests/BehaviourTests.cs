@@ -20,9 +20,10 @@ public class BehaviourTests
         Assert.NotNull(hand.GetComponent<ShootPosition>());
 
         var enemy = Host.NewUnit(Team.Red);
+        enemy.data.mainRig.position = new Vector3(0, 0, 5);
         ability.GetComponent<StoneThrower>().DoMove(null, enemy.data.mainRig, enemy.data);
         var stone = Object.FindObjectOfType<ProjectileEntity>().gameObject;
-        Assert.Equal(Team.Blue, stone.GetComponent<TeamHolder>().team);
+        Assert.Equal((Team.Blue, Quaternion.LookRotation(new Vector3(0, 0, 1))), (stone.GetComponent<TeamHolder>().team, stone.transform.rotation));
         Engine.Step();
         stone.GetComponent<CollisionEvent>().OnCollisionEnter(new Collision());
         Engine.Step();

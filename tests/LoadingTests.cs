@@ -6,6 +6,7 @@ using AlnoLio;
 using BepInEx.Bootstrap;
 using DM;
 using FhpSLib;
+using HarmonyLib;
 using Landfall.TABS;
 using Landfall.TABS.Workshop;
 using UnityEngine;
@@ -63,6 +64,28 @@ public class LoadingTests
         Assert.Contains(WorkshopContentType.Unit, ServiceLocator.GetService<CustomContentLoaderModIO>().refreshed);
         var core = Assert.Single(Resources.FindObjectsOfTypeAll<ScenesManager>()).gameObject;
         Assert.Equal(("MapsCore", HideFlags.DontSave), (core.name, core.hideFlags));
+    }
+
+    [Fact]
+    public void Init_skips_a_projectile_and_a_voice_that_the_game_already_holds()
+    {
+        var harmony = new Harmony("tests");
+        harmony.Patch(typeof(AssetBundle).GetMethod(nameof(AssetBundle.LoadFromStream)), postfix: new HarmonyMethod(typeof(LoadingTests), nameof(AlreadyHeld)));
+        try { Host.StartPlugin(); }
+        finally { harmony.UnpatchAll("tests"); }
+        Assert.Contains(((Faction)SLMALoader.SDic["factions"]["Secret"]).Units, u => u.name == "熔岩巨人");
+    }
+
+    // As if the game had registered the bundle's stone and voice before the plug-in starts.
+    static void AlreadyHeld(AssetBundle __result)
+    {
+        var stone = __result.LoadAsset<GameObject>("石头");
+        var voice = __result.LoadAsset<VoiceBundle>("矮人Voice");
+        HelpLibrary.m_projectiles[stone.GetComponent<ProjectileEntity>().Entity.GUID] = stone;
+        Host.AssetTable()[stone.GetComponent<ProjectileEntity>().Entity.GUID] = stone;
+        ((Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase).GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(HelpLibrary.landfallContentDatabase))[voice.Entity.GUID] = voice;
+        Host.AssetTable()[voice.Entity.GUID] = voice;
     }
 
     [Fact]

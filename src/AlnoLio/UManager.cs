@@ -75,7 +75,7 @@ namespace AlnoLio
                         m_nonStreamableAssets.Add(gameObject.GetComponentInChildren<WeaponItem>().Entity.GUID, gameObject.gameObject);
                         typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ContentDatabase.Instance().AssetLoader, m_nonStreamableAssets);
                     }
-                    if (gameObject.GetComponent<ProjectileEntity>() && !HelpLibrary.m_weapons.ContainsKey(gameObject.GetComponent<ProjectileEntity>().Entity.GUID))
+                    if (gameObject.GetComponent<ProjectileEntity>() && !HelpLibrary.m_projectiles.ContainsKey(gameObject.GetComponent<ProjectileEntity>().Entity.GUID))
                     {
                         GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> projectiles = HelpLibrary.m_projectiles;
@@ -166,13 +166,16 @@ namespace AlnoLio
                 }
                 Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets2 = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().AssetLoader);
                 // Voice bundles live in a private field of LandfallContentDatabase and are reached
-                // by reflection like the asset table. The guard keeps Add from throwing on a voice
-                // GUID that is already present.
+                // by reflection like the asset table. The guard skips a voice GUID that is already
+                // present, so neither Add throws on it.
                 Dictionary<DatabaseID, VoiceBundle> m_voicebundles = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase).GetField("m_voiceBundles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HelpLibrary.landfallContentDatabase);
                 foreach (VoiceBundle bundle3 in ab.LoadAllAssets<VoiceBundle>())
                 {
-                    if (!m_voicebundles.ContainsKey(bundle3.Entity.GUID)) m_voicebundles.Add(bundle3.Entity.GUID, bundle3);
-                    m_nonStreamableAssets2.Add(bundle3.Entity.GUID, bundle3);
+                    if (!m_voicebundles.ContainsKey(bundle3.Entity.GUID))
+                    {
+                        m_voicebundles.Add(bundle3.Entity.GUID, bundle3);
+                        m_nonStreamableAssets2.Add(bundle3.Entity.GUID, bundle3);
+                    }
                 }
                 typeof(LandfallContentDatabase).GetField("m_voiceBundles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(HelpLibrary.landfallContentDatabase, m_voicebundles);
                 typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ContentDatabase.Instance().AssetLoader, m_nonStreamableAssets2);
@@ -217,9 +220,9 @@ namespace AlnoLio
             {
                 for (int i = 0; i < renderer.materials.Length; i++)
                 {
-                    // Only slot 0 of the first renderer that has any material is replaced. The
+                    // Only the slot at index, on the first renderer that has it, is replaced. The
                     // return ends the whole method, so later renderers keep their materials.
-                    if (i == 0)
+                    if (i == index)
                     {
                         Material[] materials = renderer.materials;
                         materials[i] = material;
