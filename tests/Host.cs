@@ -51,4 +51,7 @@ static class Host
 
     public static Dictionary<DatabaseID, Object> AssetTable() => (Dictionary<DatabaseID, Object>)typeof(AssetLoader)
         .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ContentDatabase.Instance().AssetLoader);
+
+    public static Dictionary<DatabaseID, VoiceBundle> VoiceTable() => (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase)
+        .GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ContentDatabase.Instance().LandfallContentDatabase);
 }

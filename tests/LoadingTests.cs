@@ -57,10 +57,8 @@ public class LoadingTests
         Assert.Same(humanoid.GetComponent<EyeSpawner>().eyeObject, Host.Bundled("矮人体型").GetComponent<EyeSpawner>().eyeObject);
         Assert.Same(Shader.Find("Standard"), Bundle.LoadAsset<Material>("Glow Red").shader);
         Assert.Contains(Bundle.LoadAllAssets<SoundBank>().Single().Categories.Single(), ServiceLocator.GetService<SoundPlayer>().soundBank.Categories);
-        var voices = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase)
-            .GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(HelpLibrary.landfallContentDatabase);
         var voice = Bundle.LoadAsset<VoiceBundle>("矮人Voice");
-        Assert.Same(voice, voices[voice.Entity.GUID]);
+        Assert.Same(voice, Host.VoiceTable()[voice.Entity.GUID]);
         Assert.Contains(WorkshopContentType.Unit, ServiceLocator.GetService<CustomContentLoaderModIO>().refreshed);
         var core = Assert.Single(Resources.FindObjectsOfTypeAll<ScenesManager>()).gameObject;
         Assert.Equal(("MapsCore", HideFlags.DontSave), (core.name, core.hideFlags));
@@ -81,10 +79,10 @@ public class LoadingTests
     {
         var stone = __result.LoadAsset<GameObject>("石头");
         var voice = __result.LoadAsset<VoiceBundle>("矮人Voice");
-        HelpLibrary.m_projectiles[stone.GetComponent<ProjectileEntity>().Entity.GUID] = stone;
-        Host.AssetTable()[stone.GetComponent<ProjectileEntity>().Entity.GUID] = stone;
-        ((Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase).GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance)
-            .GetValue(HelpLibrary.landfallContentDatabase))[voice.Entity.GUID] = voice;
+        var stoneID = stone.GetComponent<ProjectileEntity>().Entity.GUID;
+        HelpLibrary.m_projectiles[stoneID] = stone;
+        Host.AssetTable()[stoneID] = stone;
+        Host.VoiceTable()[voice.Entity.GUID] = voice;
         Host.AssetTable()[voice.Entity.GUID] = voice;
     }
 
