@@ -15,7 +15,6 @@ public class AddEffectToTarget : Move
         // The prefab is first instantiated under the pool object so its UnitEffectBase component
         // can be passed to AddEffectToTarget; that copy is destroyed once used.
         var parObj = UnityEngine.Object.Instantiate(effect, SLMA.UPool.MyPool.Pooler.transform);
-        var pars = parObj.GetComponentsInChildren<ParticleSystemRenderer>();
 
         var effectObj = UnitEffectBase.AddEffectToTarget(unit.transform.gameObject, parObj.GetComponent<UnitEffectBase>());
         // A null result means the target got no effect from AddEffectToTarget. In that case a copy

@@ -22,7 +22,6 @@ namespace AlnoLio
     {
         public static string modname = "ChineseMythology";
         public static string modder = "SampleModder";
-        static string com;
         public static SLMABundleMod mod = null;
         public static List<Unit> bases = new List<Unit>();
         public static GameObject hiteffect = null;
@@ -64,7 +63,6 @@ namespace AlnoLio
                     // Dictionary.Add would throw on a duplicate key.
                     if (gameObject.GetComponent<WeaponItem>() && !HelpLibrary.m_weapons.ContainsKey(gameObject.GetComponent<WeaponItem>().Entity.GUID))
                     {
-                        GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> weapons = HelpLibrary.m_weapons;
                         weapons.Add(gameObject.GetComponentInChildren<WeaponItem>().Entity.GUID, gameObject.gameObject);
                         HelpLibrary.m_weapons = weapons;
@@ -77,7 +75,6 @@ namespace AlnoLio
                     }
                     if (gameObject.GetComponent<ProjectileEntity>() && !HelpLibrary.m_projectiles.ContainsKey(gameObject.GetComponent<ProjectileEntity>().Entity.GUID))
                     {
-                        GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> projectiles = HelpLibrary.m_projectiles;
                         projectiles.Add(gameObject.GetComponentInChildren<ProjectileEntity>().Entity.GUID, gameObject.gameObject);
                         HelpLibrary.m_projectiles = projectiles;
@@ -87,7 +84,6 @@ namespace AlnoLio
                     }
                     if (gameObject.GetComponent<PropItem>() && !HelpLibrary.m_characterProps.ContainsKey(gameObject.GetComponent<PropItem>().Entity.GUID))
                     {
-                        GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> characterProps = HelpLibrary.m_characterProps;
                         characterProps.Add(gameObject.GetComponentInChildren<PropItem>().Entity.GUID, gameObject.gameObject);
                         HelpLibrary.m_characterProps = characterProps;
@@ -97,7 +93,6 @@ namespace AlnoLio
                     }
                     if (gameObject.GetComponent<SpecialAbility>() && !HelpLibrary.m_combatMoves.ContainsKey(gameObject.GetComponent<SpecialAbility>().Entity.GUID))
                     {
-                        GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> combatMoves = HelpLibrary.m_combatMoves;
                         combatMoves.Add(gameObject.GetComponentInChildren<SpecialAbility>().Entity.GUID, gameObject.gameObject);
                         HelpLibrary.m_combatMoves = combatMoves;
@@ -107,10 +102,9 @@ namespace AlnoLio
                     }
                     if (gameObject.GetComponent<Unit>() && !HelpLibrary.m_unitBases.ContainsKey(gameObject.GetComponent<Unit>().Entity.GUID))
                     {
-                        GameObject dk = gameObject.gameObject;
-                        if (dk.GetComponentInChildren<TeamColor>())
+                        if (gameObject.GetComponentInChildren<TeamColor>())
                         {
-                            foreach (var color in dk.GetComponentsInChildren<TeamColor>())
+                            foreach (var color in gameObject.GetComponentsInChildren<TeamColor>())
                             {
                                 // A body from the bundle with no red material gets its team-colour
                                 // setup copied from the game's Humanoid base. materialID is saved
@@ -126,7 +120,7 @@ namespace AlnoLio
                         }
                         // Bundle bodies take their eye object from the Humanoid base, so every
                         // unit's eyes come from the same source.
-                        if (dk.GetComponentInChildren<EyeSpawner>()) dk.GetComponentInChildren<EyeSpawner>().eyeObject = ((GameObject)SLMALoader.SDic["bases"]["Humanoid"]).GetComponentInChildren<EyeSpawner>().eyeObject;
+                        if (gameObject.GetComponentInChildren<EyeSpawner>()) gameObject.GetComponentInChildren<EyeSpawner>().eyeObject = ((GameObject)SLMALoader.SDic["bases"]["Humanoid"]).GetComponentInChildren<EyeSpawner>().eyeObject;
                         Dictionary<DatabaseID, UnityEngine.GameObject> unitBases = HelpLibrary.m_unitBases;
                         // Keeps each registered unit base in bases as well as in the lookup, so
                         // later code can walk the mod's bodies.
@@ -139,7 +133,6 @@ namespace AlnoLio
                     }
                     if (gameObject.GetComponent<SpecialAbility>() && !HelpLibrary.m_combatMoves.ContainsKey(gameObject.GetComponent<SpecialAbility>().Entity.GUID))
                     {
-                        GameObject gameObject2 = gameObject.gameObject;
                         Dictionary<DatabaseID, GameObject> combatMoves = HelpLibrary.m_combatMoves;
                         combatMoves.Add(gameObject.GetComponentInChildren<SpecialAbility>().Entity.GUID, gameObject.gameObject);
                         HelpLibrary.m_combatMoves = combatMoves;
@@ -314,7 +307,7 @@ namespace AlnoLio
             {
                 if (gameObject.GetComponentInChildren<IDatabaseEntity>() != null)
                 {
-                    IDatabaseEntity component = (IDatabaseEntity)gameObject.GetComponentInChildren<IDatabaseEntity>();
+                    IDatabaseEntity component = gameObject.GetComponentInChildren<IDatabaseEntity>();
                     // The new dictionary is only a fallback for an entity of some other type. Such
                     // an entity is still put into the asset table, but it is not put into any
                     // HelpLibrary lookup.
