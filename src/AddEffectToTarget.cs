@@ -21,11 +21,11 @@ public class AddEffectToTarget : Move
         // is spawned on the unit, given this unit's team, and started here.
         if(effectObj == null)
         {
-            var ob = UnityEngine.Object.Instantiate(parObj, unit.transform.root);
-            ob.transform.position = unit.transform.position;
-            ob.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
-            effectObj = ob.GetComponent<UnitEffectBase>();
-            TeamHolder.AddTeamHolder(ob, base.transform.root.gameObject);
+            var spawned = UnityEngine.Object.Instantiate(parObj, unit.transform.root);
+            spawned.transform.position = unit.transform.position;
+            spawned.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
+            effectObj = spawned.GetComponent<UnitEffectBase>();
+            TeamHolder.AddTeamHolder(spawned, base.transform.root.gameObject);
             effectObj.DoEffect();
         }
         // The rotation looks along the target's main rig position as a direction vector, not

@@ -134,23 +134,23 @@ public class HammerChageMode : Move
     public void doHeal()
     {
         // The pooled copy is only a template for AddEffectToTarget; it is destroyed once used.
-        GameObject game = GameObject.Instantiate<GameObject>(Heal, MyPool.Pooler.transform);
-        var effect = UnitEffectBase.AddEffectToTarget(unit.transform.gameObject, game.GetComponent<UnitEffectBase>());
+        GameObject template = GameObject.Instantiate<GameObject>(Heal, MyPool.Pooler.transform);
+        var effect = UnitEffectBase.AddEffectToTarget(unit.transform.gameObject, template.GetComponent<UnitEffectBase>());
         // Null means the target had no matching effect yet, so a new instance is spawned on the
         // unit with its particle renderers removed and given the unit's team.
         if (effect == null)
         {
-            GameObject game2 = GameObject.Instantiate<GameObject>(game, unit.data.hip.transform.root);
-            game2.transform.position = unit.transform.position;
-            game2.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
-            foreach (var sb in game2.GetComponentsInChildren<ParticleSystemRenderer>())
-                Destroy(sb);
-            effect = game2.GetComponent<UnitEffectBase>();
-            TeamHolder.AddTeamHolder(game2, unit.gameObject);
+            GameObject spawned = GameObject.Instantiate<GameObject>(template, unit.data.hip.transform.root);
+            spawned.transform.position = unit.transform.position;
+            spawned.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
+            foreach (var particleRenderer in spawned.GetComponentsInChildren<ParticleSystemRenderer>())
+                Destroy(particleRenderer);
+            effect = spawned.GetComponent<UnitEffectBase>();
+            TeamHolder.AddTeamHolder(spawned, unit.gameObject);
         }
         effect.DoEffect();
         effect.transform.rotation = Quaternion.LookRotation(unit.data.mainRig.position);
         effect.Ping();
-        Destroy(game);
+        Destroy(template);
     }
 }

@@ -8,8 +8,8 @@ namespace AlnoLio
     [BepInPlugin("calbetec", "jalvevia.cc.calbetec", "1.0.0")]
     class Loader : BaseUnityPlugin
     {
-        void Awake() => StartCoroutine(call());
-        IEnumerator call()
+        void Awake() => StartCoroutine(Load());
+        IEnumerator Load()
         {
             // Setup waits until the game's service locator exists and the save loader service is
             // registered, then a further 0.3 s of real time, which is not scaled by time scale,
@@ -20,8 +20,8 @@ namespace AlnoLio
             SLMALoader.GetInstance();
             // The same content database instance is passed to Init and to every EditBlueprint
             // call, so Init must run before the blueprint loop.
-            LandfallContentDatabase base2 = ContentDatabase.Instance().LandfallContentDatabase;
-            UManager.Init(base2);
+            LandfallContentDatabase db = ContentDatabase.Instance().LandfallContentDatabase;
+            UManager.Init(db);
             // Patching happens only after Init, so patched code can rely on UManager state already
             // being set up.
             new Harmony(UManager.modname).PatchAll();
@@ -33,7 +33,7 @@ namespace AlnoLio
             // FindObjectsOfTypeAll also returns assets that are not in the scene, so unloaded
             // blueprints get edited as well.
             foreach (Landfall.TABS.UnitBlueprint unitBlueprint in Resources.FindObjectsOfTypeAll<Landfall.TABS.UnitBlueprint>())
-                UManager.EditBlueprint(unitBlueprint, base2);
+                UManager.EditBlueprint(unitBlueprint, db);
             Debug.Log("Loaded " + UManager.modname + " Successfully");
             Debug.Log(UManager.modname + "is made in SYREVAN by NorriRo");
             Debug.Log(UManager.modder + "wished you a pleasant trip");

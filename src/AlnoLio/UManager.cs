@@ -162,12 +162,12 @@ namespace AlnoLio
                 // by reflection like the asset table. The guard skips a voice GUID that is already
                 // present, so neither Add throws on it.
                 Dictionary<DatabaseID, VoiceBundle> m_voicebundles = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase).GetField("m_voiceBundles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HelpLibrary.landfallContentDatabase);
-                foreach (VoiceBundle bundle3 in ab.LoadAllAssets<VoiceBundle>())
+                foreach (VoiceBundle voiceBundle in ab.LoadAllAssets<VoiceBundle>())
                 {
-                    if (!m_voicebundles.ContainsKey(bundle3.Entity.GUID))
+                    if (!m_voicebundles.ContainsKey(voiceBundle.Entity.GUID))
                     {
-                        m_voicebundles.Add(bundle3.Entity.GUID, bundle3);
-                        m_nonStreamableAssets2.Add(bundle3.Entity.GUID, bundle3);
+                        m_voicebundles.Add(voiceBundle.Entity.GUID, voiceBundle);
+                        m_nonStreamableAssets2.Add(voiceBundle.Entity.GUID, voiceBundle);
                     }
                 }
                 typeof(LandfallContentDatabase).GetField("m_voiceBundles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(HelpLibrary.landfallContentDatabase, m_voicebundles);
@@ -177,10 +177,10 @@ namespace AlnoLio
                 ServiceLocator.GetService<Landfall.TABS.Workshop.CustomContentLoaderModIO>().QuickRefresh(Landfall.TABS.Workshop.WorkshopContentType.Unit, null);
                 // A hidden host object carries ScenesManager. DontSave keeps it from being written
                 // into saved scenes.
-                GameObject gameObject3 = new GameObject();
-                gameObject3.name = "MapsCore";
-                gameObject3.hideFlags = HideFlags.DontSave;
-                gameObject3.AddComponent<ScenesManager>();
+                GameObject mapsCore = new GameObject();
+                mapsCore.name = "MapsCore";
+                mapsCore.hideFlags = HideFlags.DontSave;
+                mapsCore.AddComponent<ScenesManager>();
                 // This order matters. Init2 creates the units inside the Secret faction, Init3
                 // then sorts that faction by cost, and DoTrans adds the names the units display.
                 Init2(db);
@@ -301,9 +301,9 @@ namespace AlnoLio
         /// </summary>
         public static bool LoadAssetBundle(SLMABundleMod mod, string name)
         {
-            AssetBundle bundle2 = mod.GetAssetBundle(name);
-            if (!bundle2) return false;
-            foreach (GameObject gameObject in bundle2.LoadAllAssets<GameObject>())
+            AssetBundle bundle = mod.GetAssetBundle(name);
+            if (!bundle) return false;
+            foreach (GameObject gameObject in bundle.LoadAllAssets<GameObject>())
             {
                 if (gameObject.GetComponentInChildren<IDatabaseEntity>() != null)
                 {
@@ -311,27 +311,27 @@ namespace AlnoLio
                     // The new dictionary is only a fallback for an entity of some other type. Such
                     // an entity is still put into the asset table, but it is not put into any
                     // HelpLibrary lookup.
-                    Dictionary<DatabaseID, GameObject> dkk = new Dictionary<DatabaseID, GameObject>();
-                    if (component is WeaponItem) dkk = HelpLibrary.m_weapons;
-                    else if (component is SpecialAbility) dkk = HelpLibrary.m_combatMoves;
-                    else if (component is PropItem) dkk = HelpLibrary.m_characterProps;
-                    else if (component is Unit) dkk = HelpLibrary.m_unitBases;
-                    else if (component is ProjectileEntity) dkk = HelpLibrary.m_projectiles;
+                    Dictionary<DatabaseID, GameObject> lookup = new Dictionary<DatabaseID, GameObject>();
+                    if (component is WeaponItem) lookup = HelpLibrary.m_weapons;
+                    else if (component is SpecialAbility) lookup = HelpLibrary.m_combatMoves;
+                    else if (component is PropItem) lookup = HelpLibrary.m_characterProps;
+                    else if (component is Unit) lookup = HelpLibrary.m_unitBases;
+                    else if (component is ProjectileEntity) lookup = HelpLibrary.m_projectiles;
                     Debug.Log("[FhpSlib]Load:" + gameObject.GetComponentInChildren<IDatabaseEntity>().Entity.Name);
-                    dkk.Add(gameObject.GetComponentInChildren<IDatabaseEntity>().Entity.GUID, gameObject.gameObject);
+                    lookup.Add(gameObject.GetComponentInChildren<IDatabaseEntity>().Entity.GUID, gameObject.gameObject);
                     Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().AssetLoader);
                     m_nonStreamableAssets.Add(gameObject.GetComponentInChildren<IDatabaseEntity>().Entity.GUID, gameObject.gameObject);
                     typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ContentDatabase.Instance().AssetLoader, m_nonStreamableAssets);
-                    if (component is WeaponItem) HelpLibrary.m_weapons = dkk;
-                    else if (component is SpecialAbility) HelpLibrary.m_combatMoves = dkk;
-                    else if (component is PropItem) HelpLibrary.m_characterProps = dkk;
-                    else if (component is Unit) HelpLibrary.m_unitBases = dkk;
-                    else if (component is ProjectileEntity) HelpLibrary.m_projectiles = dkk;
+                    if (component is WeaponItem) HelpLibrary.m_weapons = lookup;
+                    else if (component is SpecialAbility) HelpLibrary.m_combatMoves = lookup;
+                    else if (component is PropItem) HelpLibrary.m_characterProps = lookup;
+                    else if (component is Unit) HelpLibrary.m_unitBases = lookup;
+                    else if (component is ProjectileEntity) HelpLibrary.m_projectiles = lookup;
                 }
             }
             // Blueprints and factions are ScriptableObjects rather than GameObjects, so they need
             // their own passes over the bundle.
-            foreach (UnitBlueprint unit in bundle2.LoadAllAssets<UnitBlueprint>())
+            foreach (UnitBlueprint unit in bundle.LoadAllAssets<UnitBlueprint>())
             {
                 Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().AssetLoader);
                 Dictionary<DatabaseID, UnitBlueprint> m_charactersBlueprints = HelpLibrary.m_unitBlueprints;
@@ -340,14 +340,14 @@ namespace AlnoLio
                 typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ContentDatabase.Instance().AssetLoader, m_nonStreamableAssets);
                 HelpLibrary.m_unitBlueprints = m_charactersBlueprints;
             }
-            foreach (Faction unit in bundle2.LoadAllAssets<Faction>())
+            foreach (Faction faction in bundle.LoadAllAssets<Faction>())
             {
                 Dictionary<DatabaseID, UnityEngine.Object> m_nonStreamableAssets = (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(ContentDatabase.Instance().AssetLoader);
-                Dictionary<DatabaseID, Faction> m_charactersBlueprints = HelpLibrary.m_factions;
-                m_charactersBlueprints.Add(unit.Entity.GUID, unit);
-                m_nonStreamableAssets.Add(unit.Entity.GUID, unit);
+                Dictionary<DatabaseID, Faction> factions = HelpLibrary.m_factions;
+                factions.Add(faction.Entity.GUID, faction);
+                m_nonStreamableAssets.Add(faction.Entity.GUID, faction);
                 typeof(AssetLoader).GetField("m_nonStreamableAssets", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ContentDatabase.Instance().AssetLoader, m_nonStreamableAssets);
-                HelpLibrary.m_factions = m_charactersBlueprints;
+                HelpLibrary.m_factions = factions;
             }
             return true;
         }
@@ -365,16 +365,16 @@ namespace AlnoLio
         /// </summary>
         public static void Init3()
         {
-            List<UnitBlueprint> blueps2 = new List<UnitBlueprint>();
-            foreach (var bep in ((Faction)SLMALoader.SDic["factions"]["Secret"]).Units)
+            List<UnitBlueprint> units = new List<UnitBlueprint>();
+            foreach (var blueprint in ((Faction)SLMALoader.SDic["factions"]["Secret"]).Units)
             {
-                blueps2.Add(bep);
+                units.Add(blueprint);
             }
-            blueps2.Sort(delegate (UnitBlueprint unit1, UnitBlueprint unit2)
+            units.Sort(delegate (UnitBlueprint unit1, UnitBlueprint unit2)
             {
                 return unit1.GetUnitCost(true).CompareTo(unit2.GetUnitCost(true));
             });
-            ((Faction)SLMALoader.SDic["factions"]["Secret"]).Units = blueps2.ToArray();
+            ((Faction)SLMALoader.SDic["factions"]["Secret"]).Units = units.ToArray();
         }
         public static void AddTransl(string key, string trans)
         {
