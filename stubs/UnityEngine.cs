@@ -522,6 +522,12 @@ namespace UnityEngine
     }
 }
 
+namespace UnityEngine.Rendering
+{
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
+}
+
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();

@@ -193,19 +193,18 @@ namespace AlnoLio
         {
         }
         /// <summary>
-        /// Builds a transparent Standard material in Fade mode (_Mode 3, SrcBlend 5 = SrcAlpha,
-        /// DstBlend 10 = OneMinusSrcAlpha, queue 3000 = Transparent). The alpha of color sets the
-        /// opacity.
+        /// Builds a transparent Standard material in Fade mode (_Mode 3, alpha blending, transparent
+        /// queue). The alpha of color sets the opacity.
         /// </summary>
         public static void TryChangeColorbyindex(this GameObject gameObject, Color color, int index)
         {
             Material material = new Material(Shader.Find("Standard"));
             material.SetColor("_Color", color);
             material.SetFloat("_Mode", 3f);
-            material.SetInt("_SrcBlend", 5);
-            material.SetInt("_DstBlend", 10);
+            material.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+            material.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
             material.EnableKeyword("_ALPHABLEND_ON");
-            material.renderQueue = 3000;
+            material.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             // TeamColor is removed so it cannot swap the material back to a team material
             // afterwards.
             if (gameObject.GetComponentInChildren<TeamColor>()) GameObject.Destroy(gameObject.GetComponentInChildren<TeamColor>());
