@@ -40,7 +40,7 @@ public class ScenesManager : MonoBehaviour
                 bases.Add(new UnitEditorManager.UnitBaseWrapper
                 {
                     BaseDisplayName = unitBase.Entity.Name,
-                    BaseIcon = (unitBase.Entity.SpriteIcon),
+                    BaseIcon = unitBase.Entity.SpriteIcon,
                     UnitBaseBlueprint = unitBlueprint,
                     UnitBaseRestriction = CharacterItem.UnitBaseRestrictions.None,
                 });
