@@ -29,10 +29,10 @@ public class StoneThrower : Move
     {
         private void Start()
         {
-            GetComponentInChildren<CollisionEvent>().collisionEvent.AddListener(()=> Desrtoys());
+            GetComponentInChildren<CollisionEvent>().collisionEvent.AddListener(()=> Destroys());
         }
 
-        public void Desrtoys()
+        public void Destroys()
         {
             // On collision, the hit effect is spawned at the projectile's position with the
             // projectile's team, and then the projectile is destroyed.

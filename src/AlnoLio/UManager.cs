@@ -542,10 +542,10 @@ namespace AlnoLio
                {
                     mod.GetAssetBundle("Mod").LoadAsset<GameObject>("锤子形态切换"),
                };
-                var switchObj = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("锤子形态切换").AddComponent<HammerChageMode>();
-                switchObj.green = mod.GetAssetBundle("Mod").LoadAsset<UnityEngine.Material>("Glow Green");
-                switchObj.red = mod.GetAssetBundle("Mod").LoadAsset<UnityEngine.Material>("Glow Red");
-                switchObj.Heal = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("E_治愈");
+                var hammerSwitch = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("锤子形态切换").AddComponent<HammerChageMode>();
+                hammerSwitch.green = mod.GetAssetBundle("Mod").LoadAsset<UnityEngine.Material>("Glow Green");
+                hammerSwitch.red = mod.GetAssetBundle("Mod").LoadAsset<UnityEngine.Material>("Glow Red");
+                hammerSwitch.Heal = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("E_治愈");
                 bp.voiceBundle = mod.GetAssetBundle("Mod").LoadAsset<VoiceBundle>("矮人Voice");
                 // Validate runs before health, cost, mass, size and speed are assigned below, so
                 // those stats are set after it has run.
